@@ -415,6 +415,8 @@ public class MenuManager : MonoBehaviour {
 	GameObject[] Controls;
 
 	bool stopFallbackDelayer;
+	Coroutine fallbackDelayerRoutine;
+	GameSettings.GraphicSettings fallback;
 	[SerializeField] CanvasGroup FallbackDelayer;
 
 	[SerializeField] Button resolutionButton;
@@ -506,15 +508,17 @@ public class MenuManager : MonoBehaviour {
 	}
 
 	public void ApplyGraphics(){
-		// Captures the settings in effect before applying, as the target for the timed revert.
-		GameSettings.GraphicSettings fallback = new GameSettings.GraphicSettings(GameSettings.currentGraphics);
+		// Captures the settings in effect before applying, as the target for the timed revert. A
+		// countdown still running is stopped and its target kept, as nothing since was confirmed.
+		if(fallbackDelayerRoutine != null) StopCoroutine(fallbackDelayerRoutine);
+		else fallback = new GameSettings.GraphicSettings(GameSettings.currentGraphics);
 
 		GameSettings.ApplyGraphics(graphicSettings);
 
 		needApply = false;
 
 		stopFallbackDelayer = false;
-		StartCoroutine(ApplyGraphicsWithDelay(fallback));
+		fallbackDelayerRoutine = StartCoroutine(ApplyGraphicsWithDelay(fallback));
 	}
 
 	public void StopDelayer(){
@@ -562,8 +566,7 @@ public class MenuManager : MonoBehaviour {
 	/// <summary>
 	/// Counts ten seconds of unscaled time, so it still runs while the pause menu has timeScale at
 	/// 0. Unless StopDelayer is called first, it reapplies the previous graphics and flags them as
-	/// unapplied. Starting it again while one is running clears stopFallbackDelayer, so both
-	/// coroutines run.
+	/// unapplied. Applying again while it runs stops it, and the new countdown keeps its target.
 	/// </summary>
 	IEnumerator ApplyGraphicsWithDelay(GameSettings.GraphicSettings g){
 		ShowGroup(FallbackDelayer);
@@ -581,6 +584,7 @@ public class MenuManager : MonoBehaviour {
 			GameSettings.ApplyGraphics(g);
 		}
 		HideGroup(FallbackDelayer);
+		fallbackDelayerRoutine = null;
 	}
 
 	void UpdateGraphics(){
@@ -749,6 +753,8 @@ public class MenuManager : MonoBehaviour {
 		mouseSensitivitySlider.value = (controls.mouseSensitivity*10)-10;
 		inverseMouseYToggle.isOn = controls.inverseMouseY;
 		UpdateKeys();
+
+		counterAutomatedValue = 0;
 	}
 
 	void UpdateKeys(){
@@ -891,8 +897,8 @@ public class MenuManager : MonoBehaviour {
 
 	/// <summary>
 	/// chooseQuitShowing values: 0 is waiting, at most 1 stays in the menu, 2 leaves without saving
-	/// and 3 saves first. Time scale and cursor are reset because the pause state is not undone by
-	/// CloseMenu when the scene changes.
+	/// and 3 saves first. Time scale, cursor and the paused flag are reset because the pause state is
+	/// not undone by CloseMenu when the scene changes.
 	/// </summary>
 	IEnumerator GoMainMenu(bool immediately = false){		
 		chooseQuitShowing = 0;
@@ -907,6 +913,7 @@ public class MenuManager : MonoBehaviour {
 			if(chooseQuitShowing == 3){
 				TQSerialization.GameDatas.SaveGame();
 			}
+			GameSettings.paused = false;
 			Time.timeScale = 1f;
 			Cursor.lockState = CursorLockMode.None;
 			Cursor.visible = true;

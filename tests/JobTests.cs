@@ -179,9 +179,10 @@ public class JobTests : IDisposable
 		float[] ys = null;
 		string[] s = Screens(Play(First, "click Options", "click Controls",
 			(Action)(() => ys = new[] { "Forward", "Backward", "Left", "Right", "Jump", "Use" }.Select(r => GameObject.Find(r).transform.localPosition.y).ToArray()),
-			"click Jump", "show", "key W", "slide MouseSensitivity 5", "click ApplyControls"));
+			"click Controls", "toggle InverseMouseY", "show", "click Jump", "show", "key W", "slide MouseSensitivity 5", "click ApplyControls"));
 		Assert.Equal(new float[] { 100, 60, 20, -20, -60, -100 }, ys);
-		Assert.Contains("Press any key to bind it with 'Jump'", s[0]);
+		Assert.Contains("[ApplyControls]\n", s[0]);
+		Assert.Contains("Press any key to bind it with 'Jump'", s[1]);
 		string restarted = Screens(Play("wait 2.1", "click Options", "click Controls", "show"))[0];
 		Assert.Equal("W", Label("Jump"));
 		Assert.Equal("Unassigned", Label("Forward"));
@@ -204,7 +205,7 @@ public class JobTests : IDisposable
 	[Fact]
 	public void BackToTheMainMenuStaysLeavesOrSavesFirst()
 	{
-		string[] s = Screens(Play(First, "click NewGame", "key Escape", "click MainMenu", "show", "click Stay", "show", "click MainMenu", "click Leave", "show",
+		string[] s = Screens(Play(First, "click NewGame", "key Escape", "click MainMenu", "show", "click Stay", "show", "click MainMenu", "click Leave", "show", (Action)(() => Assert.False(GameSettings.paused)),
 			"click NewGame", "key Escape", "click MainMenu", "click SaveAndLeave", "show", "click Continue", "show"));
 		Assert.Contains("[SaveAndLeave]", s[0]);
 		Assert.DoesNotContain("[Stay]", s[1]);
@@ -242,11 +243,13 @@ public class JobTests : IDisposable
 	[Fact]
 	public void AppliedGraphicsRevertAfterTenSecondsUnlessKept()
 	{
-		string[] s = Screens(Play(First, "click Options", "click Graphics", "click Resolution", "click ApplyGraphics", "wait 9.5", "show", "wait 1", "show"));
+		string[] s = Screens(Play(First, "click Options", "click Graphics", "click Resolution", "click ApplyGraphics", "wait 9.5", "show", "wait 1", "show",
+			"click ApplyGraphics", "wait 5", "click Resolution", "click ApplyGraphics", "wait 11", "show"));
 		Assert.Contains("display 800x600", s[0]);
 		Assert.Contains("Reverting Settings in 1...", s[0]);
 		Assert.Contains("display 1920x1080", s[1]);
 		Assert.Contains("[ApplyGraphics]\n", s[1]);
+		Assert.Contains("display 1920x1080", s[2]);
 		Assert.Equal(1920, PlayerPrefs.GetInt("resolutionX"));
 	}
 

@@ -22,10 +22,8 @@ namespace UnityEngine
 		internal static Scene active;
 		public static bool quit;
 		static List<Component> unawake = new List<Component>();
-		static List<Routine> routines = new List<Routine>();
+		static List<Coroutine> routines = new List<Coroutine>();
 		static (string name, Action build)[] scenes;
-
-		class Routine { public MonoBehaviour owner; public IEnumerator body; public double until; }
 
 		public static void Start(params (string name, Action build)[] buildList)
 		{
@@ -51,7 +49,7 @@ namespace UnityEngine
 				if (!m.started) { m.started = true; Call(m, "Start"); }
 				if (m && m.enabled) Call(m, "Update");
 			}
-			foreach (Routine r in routines.ToArray())
+			foreach (Coroutine r in routines.ToArray())
 				if (!r.owner) routines.Remove(r);
 				else if (scaled >= r.until - 1e-6) Step(r);
 			foreach (Camera c in Object.FindObjectsOfType<Camera>().Where(c => c && c.enabled))
@@ -93,19 +91,24 @@ namespace UnityEngine
 			c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(c, args);
 		}
 
-		internal static void StartCoroutine(MonoBehaviour owner, IEnumerator body)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator body)
 		{
-			Routine r = new Routine { owner = owner, body = body };
+			Coroutine r = new Coroutine { owner = owner, body = body };
 			routines.Add(r);
 			Step(r);
+			return r;
 		}
 
-		static void Step(Routine r)
+		internal static void StopCoroutine(Coroutine r) { routines.Remove(r); }
+
+		static void Step(Coroutine r)
 		{
 			if (!r.body.MoveNext()) routines.Remove(r);
 			else r.until = r.body.Current is WaitForSeconds w ? scaled + w.seconds : 0;
 		}
 	}
+
+	public class Coroutine { internal MonoBehaviour owner; internal IEnumerator body; internal double until; }
 
 	public static class Time
 	{

@@ -175,7 +175,8 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		[NonSerialized] internal bool started;
-		public void StartCoroutine(IEnumerator routine) { Engine.StartCoroutine(this, routine); }
+		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
+		public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(routine); }
 	}
 
 	public class Camera : Behaviour
