@@ -17,14 +17,14 @@ public class KeyEntryRelay : MonoBehaviour
         }
     }
 
-    public void Place(int i, float rel)
+    public void Place(int i, float listHeight)
     {
         RectTransform rt = GetComponent<RectTransform>();
         Vector3 pos = rt.localPosition;
         pos.x = positionX;
-        // Rows stack down from rel/2, one heightStep+buttonHeight apart, offset to each row's
-        // centre; rel=200, step=10, height=30 gives y=75 for i=0 and 35 for i=1.
-        pos.y = (rel / 2.0f) - i * (heightStep + buttonHeight) - (heightStep + buttonHeight/2.0f);
+        // Rows stack down from listHeight/2, one heightStep+buttonHeight apart, offset to each row's
+        // centre; listHeight=200, step=10, height=30 gives y=75 for i=0 and 35 for i=1.
+        pos.y = (listHeight / 2.0f) - i * (heightStep + buttonHeight) - (heightStep + buttonHeight/2.0f);
         rt.localPosition = pos;
     }
 

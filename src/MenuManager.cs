@@ -649,9 +649,9 @@ public class MenuManager : MonoBehaviour {
 		ValueChanged();
 	}
 
-	public void ChangeKey(GameObject keyButton){
+	public void ChangeKey(GameObject keyEntry){
 		if(!isBinding)
-			StartCoroutine(BindKey(keyButton));
+			StartCoroutine(BindKey(keyEntry));
 	}
 
 	/// <summary>
