@@ -107,20 +107,20 @@ public class MenuManager : MonoBehaviour {
 		DisableMenu();
 	}
 
-	public void AddEnableListener(VoidDelegate myVoid){
-		EnableMenu += myVoid;
+	public void AddEnableListener(VoidDelegate listener){
+		EnableMenu += listener;
 	}
 
-	public void AddDisableListener(VoidDelegate myVoid){
-		DisableMenu += myVoid;
+	public void AddDisableListener(VoidDelegate listener){
+		DisableMenu += listener;
 	}
 
-	public void RemoveEnableListener(VoidDelegate myVoid){
-		EnableMenu -= myVoid;
+	public void RemoveEnableListener(VoidDelegate listener){
+		EnableMenu -= listener;
 	}
 
-	public void RemoveDisableListener(VoidDelegate myVoid){
-		DisableMenu -= myVoid;
+	public void RemoveDisableListener(VoidDelegate listener){
+		DisableMenu -= listener;
 	}
 
 	void OpenMenu(){
