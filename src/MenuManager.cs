@@ -611,7 +611,7 @@ public class MenuManager : MonoBehaviour {
 		antiAliasingButton.GetComponentInChildren<Text>().text = Antialiasing(graphicSettings.antiAliasing);
 		anisotropicFilteringButton.GetComponentInChildren<Text>().text = Anisotropic(graphicSettings.anisotropicFiltering);
 
-		anisotropicLevelSlider.value = (float)graphicSettings.anisotropicLevel;
+		anisotropicLevelSlider.value = graphicSettings.anisotropicLevel;
 		anisotropicLevelValueText.text = graphicSettings.anisotropicLevel.ToString();
 
 		textureLimitButton.GetComponentInChildren<Text>().text = TextureLimit(graphicSettings.textureLimit);
@@ -844,7 +844,7 @@ public class MenuManager : MonoBehaviour {
 		}
 		
 		SubmenuStack.Add(new Submenu(c, true));
-		ShowGroup(c.GetComponent<CanvasGroup>());
+		ShowGroup(c);
 	}
 
 	/// <summary>
