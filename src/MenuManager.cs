@@ -46,9 +46,6 @@ public class MenuManager : MonoBehaviour {
 		}
 
 		MenuCamera = MenuCameraGO.GetComponent<Camera>();
-		// Submenu entries are pushed and popped as a stack. A non-additive entry is a full page.
-		// Additive entries sit above the page they overlay and are hidden and shown together with
-		// it.
 		GammaCamera = GammaCameraGO.GetComponent<Camera>();
 		MenuCamera.enabled = false;
 		GammaCamera.enabled = false;
@@ -318,6 +315,8 @@ public class MenuManager : MonoBehaviour {
 		StartCoroutine(CloseSubmenu(Apply));
 	}
 
+	// Submenu entries are pushed and popped as a stack. A non-additive entry is a full page.
+	// Additive entries sit above the page they overlay and are hidden and shown together with it.
 	List<Submenu> SubmenuStack;
 	public class Submenu{
 		public CanvasGroup canvasGroup;
