@@ -1,5 +1,5 @@
-// The player: does the engine's part for the scripts in src/. It builds the scenes of
-// shared/SCENES.md, runs frames and turns typed commands into clicks and input.
+// The player: does the engine's part for the scripts in src/. It builds the scenes Init, MainMenu
+// and Game, runs frames and turns typed commands into clicks and input.
 using System;
 using System.Globalization;
 using System.IO;

@@ -10,7 +10,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of shared/JOBS.md, each driving the player's commands from a fresh
+// One test a job of the menus, each driving the player's commands from a fresh
 // persistentDataPath, then the rules those jobs rest on.
 public class JobTests : IDisposable
 {
